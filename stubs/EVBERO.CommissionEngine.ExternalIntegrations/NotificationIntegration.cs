@@ -1,8 +1,8 @@
 // Stand-in for the Commission Engine's notification service, which is not here: it appends each
 // message to SendSMS.txt beside the program instead of sending it.
+using System;
 using System.IO;
 using System.Threading.Tasks;
-using System;
 
 namespace EVBERO.CommissionEngine.ExternalIntegrations
 {
