@@ -215,6 +215,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                         result.IsSendSMS = false;
                     }
                 }
+                await unitOfWork.CompleteAsync();
                 result.PayoutTransactionId = transaction.ID;
                 result.IterationNumber = 1;
                 result.Payload = transaction.Payload;

@@ -36,12 +36,12 @@ namespace EVBERO.CommissionEngine.Core.Persistence
         }
 
         /// <summary>
-        /// Saves at once: the plug-in's payment path does not call CompleteAsync after it.
+        /// Marks the entity as changed; IUnitOfWork.CompleteAsync saves it.
         /// </summary>
-        public async Task UpdateAsync(T entity)
+        public Task UpdateAsync(T entity)
         {
             context.Entry(entity).State = EntityState.Modified;
-            await context.SaveChangesAsync();
+            return Task.CompletedTask;
         }
     }
 
