@@ -136,7 +136,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
 
         private async Task<List<RequesterDto>> GetListRequester()
         {
-            var ChannelMembers = await LopkupsIntegration.GetChannelMembers();
+            var ChannelMembers = await LookupsIntegration.GetChannelMembers();
 
             List<RequesterDto> lstRequesters = new List<RequesterDto>();
 

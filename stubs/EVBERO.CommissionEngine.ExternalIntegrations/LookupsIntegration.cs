@@ -30,7 +30,7 @@ namespace EVBERO.CommissionEngine.ExternalIntegrations
         public bool LanguagePreferenceIsEnglish { get; set; } = true;
     }
 
-    public static class LopkupsIntegration
+    public static class LookupsIntegration
     {
         public static async Task<List<ChannelMember>> GetChannelMembers()
         {
