@@ -40,10 +40,10 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
         {
 
 
-            TimeSpan RDate0 = DateTime.Now - DateTime.Now;
-            TimeSpan RDate1 = DateTime.Now - DateTime.Now;
-            TimeSpan RDate2 = DateTime.Now - DateTime.Now;
-            TimeSpan RDate3 = DateTime.Now - DateTime.Now;
+            TimeSpan RDate0 = TimeSpan.Zero;
+            TimeSpan RDate1 = TimeSpan.Zero;
+            TimeSpan RDate2 = TimeSpan.Zero;
+            TimeSpan RDate3 = TimeSpan.Zero;
 
 
 
@@ -52,9 +52,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
             {
                 var stDate0 = DateTime.Now;
 
-                var resultTimeSpan0 = DateTime.Now - stDate0;
-
-                RDate0 = resultTimeSpan0;
+                RDate0 = DateTime.Now - stDate0;
 
 
                 var curentDate = DateTime.Now;
@@ -72,8 +70,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                 var needProcessingPayouts = await unitOfWork.PayoutTransactions.ListAllAsync(p => p.PaymentStatusId == ((byte)PayoutTransactionStatus.Created) || p.PaymentStatusId == ((byte)PayoutTransactionStatus.WaitingReimbursement) || ((p.PaymentStatusId == ((byte)PayoutTransactionStatus.InvalidDestination) || p.PaymentStatusId == ((byte)PayoutTransactionStatus.Faild)) && p.CreatedDate >= invalidDistinationMinDate && p.CreatedDate < dayBackDateTime), x => x.CommissionTransaction);
 
 
-                var resultTimeSpan1 = DateTime.Now - stDate1;
-                RDate1 = resultTimeSpan1;
+                RDate1 = DateTime.Now - stDate1;
 
                 var groupedPayouts = needProcessingPayouts.GroupBy(p => p.CycleTransactionID);
                 foreach (var payment in groupedPayouts)
@@ -99,13 +96,11 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                         resultPayoutTransactions.Add(resultProcess);
 
 
-                        var resultTimeSpan2 = DateTime.Now - stDate2;
-                        RDate2 = resultTimeSpan2;
+                        RDate2 = DateTime.Now - stDate2;
                     }
 
 
-                    var resultTimeSpan3 = DateTime.Now - stDate3;
-                    RDate3 = resultTimeSpan3;
+                    RDate3 = DateTime.Now - stDate3;
                 }
 
 
