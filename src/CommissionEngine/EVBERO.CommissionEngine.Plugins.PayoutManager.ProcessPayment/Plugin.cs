@@ -173,34 +173,24 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
             try
             {
 
-                var stDate = DateTime.Now;
-                var resultTimeSpan = DateTime.Now - stDate;
-
-
                 paymentIsCompleted = true;
 
                 transaction.PaymentStatusId = ((byte)PayoutTransactionStatus.Completed); //Completed
                 transaction.LastUpdateDate = DateTime.Now;
                 transaction.Payload = "";
 
-                var stDate1 = DateTime.Now;
                 await unitOfWork.PayoutTransactions.UpdateAsync(transaction);
-                var resultTimeSpan1 = DateTime.Now - stDate1;
 
 
                 if (transaction.PaymentStatusId == ((byte)PayoutTransactionStatus.Completed))
                 {
                     try
                     {
-                        var stDate2 = DateTime.Now;
-
-
                         var msgLanguageId = 1;
 
                         var schema = unitOfWork.Schemas.GetSchemasIncludeBySchemaID(transaction.SchemaID.Value).Result;
 
                         result.IsSendSMS = true;
-                        var resultTimeSpan2 = DateTime.Now - stDate2;
 
 
 
