@@ -55,32 +55,32 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                 RDate0 = DateTime.Now - stDate0;
 
 
-                var curentDate = DateTime.Now;
-                var dayBackDateTime = new DateTime(curentDate.Year, curentDate.Month, curentDate.Day).AddDays(-1);
+                var currentDate = DateTime.Now;
+                var dayBackDateTime = new DateTime(currentDate.Year, currentDate.Month, currentDate.Day).AddDays(-1);
                 List<ResultPayoutTransaction> resultPayoutTransactions = new List<ResultPayoutTransaction>();
 
 
 
                 int invalidPaymentDestinationTransactionsPeriodTimeInDays = 1;
 
-                DateTime invalidDistinationMinDate = dayBackDateTime.AddDays(-invalidPaymentDestinationTransactionsPeriodTimeInDays);
+                DateTime invalidDestinationMinDate = dayBackDateTime.AddDays(-invalidPaymentDestinationTransactionsPeriodTimeInDays);
 
                 var stDate1 = DateTime.Now;
 
-                var needProcessingPayouts = await unitOfWork.PayoutTransactions.ListAllAsync(p => p.PaymentStatusId == ((byte)PayoutTransactionStatus.Created) || p.PaymentStatusId == ((byte)PayoutTransactionStatus.WaitingReimbursement) || ((p.PaymentStatusId == ((byte)PayoutTransactionStatus.InvalidDestination) || p.PaymentStatusId == ((byte)PayoutTransactionStatus.Faild)) && p.CreatedDate >= invalidDistinationMinDate && p.CreatedDate < dayBackDateTime), x => x.CommissionTransaction);
+                var needProcessingPayouts = await unitOfWork.PayoutTransactions.ListAllAsync(p => p.PaymentStatusId == ((byte)PayoutTransactionStatus.Created) || p.PaymentStatusId == ((byte)PayoutTransactionStatus.WaitingReimbursement) || ((p.PaymentStatusId == ((byte)PayoutTransactionStatus.InvalidDestination) || p.PaymentStatusId == ((byte)PayoutTransactionStatus.Faild)) && p.CreatedDate >= invalidDestinationMinDate && p.CreatedDate < dayBackDateTime), x => x.CommissionTransaction);
 
 
                 RDate1 = DateTime.Now - stDate1;
 
                 var groupedPayouts = needProcessingPayouts.GroupBy(p => p.CycleTransactionID);
-                foreach (var payment in groupedPayouts)
+                foreach (var cyclePayouts in groupedPayouts)
                 {
 
-                    List<PayoutTransaction> payoutTransactions = payment.ToList();
+                    List<PayoutTransaction> payoutTransactions = cyclePayouts.ToList();
 
-                    var CycleTransactions = await unitOfWork.CycleTransactions.GetByIdAsync(payment.Key);
+                    var cycleTransaction = await unitOfWork.CycleTransactions.GetByIdAsync(cyclePayouts.Key);
 
-                    var cycleTransactionDate = CycleTransactions.RunDateTime.Value.Date;
+                    var cycleTransactionDate = cycleTransaction.RunDateTime.Value.Date;
 
                     var stDate3 = DateTime.Now;
 
@@ -245,7 +245,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
 
             var iterationNumber = 0;
 
-            List<int> reponseCodeLst = new List<int>();
+            List<int> responseCodeList = new List<int>();
 
             ResultPayoutTransaction result = new();
 
@@ -283,7 +283,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                                         {
 
                                             var responseCode = IntegrationPaymentGateway_AdjustAccountBalancePGW(dealerMsisdn, Convert.ToDecimal(transactionAmount), transaction.ID.ToString());
-                                            reponseCodeLst.Add(responseCode);
+                                            responseCodeList.Add(responseCode);
 
                                             iterationNumber = 1;
 
@@ -305,7 +305,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                                                 {
 
                                                     var adjustResponseCode = IntegrationPaymentGateway_AdjustAccountBalancePGW(dealerMsisdn, Convert.ToDecimal(payoutTransaction_MaxAmount), transactionNo);
-                                                    reponseCodeLst.Add(adjustResponseCode);
+                                                    responseCodeList.Add(adjustResponseCode);
 
                                                     transactionAmount = transactionAmount - payoutTransaction_MaxAmount;
                                                 }
@@ -313,15 +313,15 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                                                 {
 
                                                     var adjustResponseCode = IntegrationPaymentGateway_AdjustAccountBalancePGW(dealerMsisdn, Convert.ToDecimal(transactionAmount), transactionNo);
-                                                    reponseCodeLst.Add(adjustResponseCode);
+                                                    responseCodeList.Add(adjustResponseCode);
 
                                                 }
 
                                                 if (adjustmentIteration == 0)
                                                 {
-                                                    if (!(reponseCodeLst.Count > 0 && reponseCodeLst.All(code => code == 0 || code == 7)))
+                                                    if (!(responseCodeList.Count > 0 && responseCodeList.All(code => code == 0 || code == 7)))
                                                     {
-                                                        throw new Exception($"Payment faild for {dealerMsisdn} With response Code {string.Join(", ", reponseCodeLst.ToArray())}");
+                                                        throw new Exception($"Payment faild for {dealerMsisdn} With response Code {string.Join(", ", responseCodeList.ToArray())}");
                                                     }
                                                 }
 
@@ -329,7 +329,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
 
                                         }
 
-                                        if (reponseCodeLst.Count > 0 && reponseCodeLst.All(code => code == 0 || code == 7))
+                                        if (responseCodeList.Count > 0 && responseCodeList.All(code => code == 0 || code == 7))
                                         {
                                             paymentIsCompleted = true;
 
@@ -339,7 +339,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                                         }
                                         else
                                         {
-                                            throw new Exception($"Payment faild for {dealerMsisdn} With response Code {string.Join(", ", reponseCodeLst.ToArray())}");
+                                            throw new Exception($"Payment faild for {dealerMsisdn} With response Code {string.Join(", ", responseCodeList.ToArray())}");
                                         }
                                     }
                                     else
@@ -350,7 +350,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                                         transaction.LastUpdateDate = DateTime.Now;
                                     }
 
-                                    reponseCodeLst.Clear();
+                                    responseCodeList.Clear();
 
                                     break;
 
