@@ -253,7 +253,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
             {
                 var transactionSchema = await unitOfWork.Schemas.GetByIdAsync(transaction.SchemaID.Value);
 
-                var paymentMethod = (PaymentMethod)Enum.ToObject(typeof(PaymentMethod), transactionSchema.PaymentMethod);
+                var paymentMethod = (PaymentMethod)transactionSchema.PaymentMethod;
 
                 try
                 {
@@ -268,7 +268,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
                                 throw new Exception($"Payment faild for {dealerMsisdn} because of missing fill the value of RequesterPayoutId");
                             }
 
-                            var dealerPayoutLocationMethod = (DealerPayoutMethod)Enum.ToObject(typeof(DealerPayoutMethod), requester.RequesterPayoutId);
+                            var dealerPayoutLocationMethod = (DealerPayoutMethod)requester.RequesterPayoutId;
 
                             switch (dealerPayoutLocationMethod)
                             {
