@@ -629,10 +629,7 @@ namespace EVBERO.CommissionEngine.Plugins.PayoutManager.ProcessPayment
         private double GetIterationNumber(double transactionAmount, double paymentMaxAmount)
         {
 
-            var resultDiv = (transactionAmount / paymentMaxAmount);
-            var iterations = Math.Ceiling(resultDiv);
-
-            return iterations;
+            return Math.Ceiling(transactionAmount / paymentMaxAmount);
         }
 
         #endregion
